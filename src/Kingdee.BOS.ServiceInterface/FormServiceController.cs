@@ -1,4 +1,3 @@
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Core.Bill;
 using Kingdee.BOS.Core.DynamicService;
 using Kingdee.BOS.Core.DynamicForm;
@@ -9,7 +8,6 @@ using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.DataEntity.Metadata.Service;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.ServiceHelper;
-using Kingdee.BOS.ServiceInterface.Model;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Log;
 using ServiceStack;
@@ -28,7 +26,7 @@ namespace Kingdee.BOS.ServiceInterface
         public object Invoke(object session, object request)
         {
             ISession sion = session as ISession;
-            Context.Context ctx = sion.GetAppContext();
+            Context ctx = sion.GetAppContext();
             string fid = (this.ServiceModel as FormServiceModel).FormId;
             var formController = Cache.Current.GetOrAdd(this.ServiceModel.ServiceId, () => {
                 //在表单服务里面创建memory cache
@@ -92,7 +90,7 @@ namespace Kingdee.BOS.ServiceInterface
         /// </summary>
         private class FormControllerProxy
         {
-            public FormControllerProxy(Context.Context ctx, string fid, OperationStatus status = OperationStatus.ADDNEW)
+            public FormControllerProxy(Context ctx, string fid, OperationStatus status = OperationStatus.ADDNEW)
             {
                 this.Context = ctx;
                 this.Metadata = MetaDataServiceHelper.GetFormMetaData(ctx, fid);
@@ -105,7 +103,7 @@ namespace Kingdee.BOS.ServiceInterface
             /// <summary>
             /// 上下文
             /// </summary>
-            public Context.Context Context { get; private set; }
+            public Context Context { get; private set; }
             /// <summary>
             /// 视图
             /// </summary>
@@ -128,7 +126,7 @@ namespace Kingdee.BOS.ServiceInterface
             /// <param name="ctx"></param>
             /// <param name="status"></param>
             /// <returns></returns>
-            private BillOpenParameter CreateOpenParameter(Context.Context ctx, OperationStatus status)
+            private BillOpenParameter CreateOpenParameter(Context ctx, OperationStatus status)
             {
                 Form form = this.Metadata.BusinessInfo.GetForm();
                 var param = new BillOpenParameter(form.Id, this.Metadata.GetLayoutInfo().Id);

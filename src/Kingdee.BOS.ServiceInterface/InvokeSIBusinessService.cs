@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ServiceStack;
-using Kingdee.BOS.ServiceInterface.Model;
 using System.Reflection;
 
 namespace Kingdee.BOS.ServiceInterface

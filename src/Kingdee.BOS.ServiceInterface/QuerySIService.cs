@@ -1,9 +1,7 @@
-using Kingdee.BOS.Context;
+using ServiceStack.ServiceHost;
 using Kingdee.BOS.Core.DynamicService;
 using Kingdee.BOS.DataEntity.Metadata.Service;
 using Kingdee.BOS.Resource;
-using Kingdee.BOS.ServiceInterface.Model;
-using Kingdee.BOS.ServiceInterface.Model.Query;
 using ServiceStack.ServiceInterface;
 
 namespace Kingdee.BOS.ServiceInterface
@@ -23,7 +21,7 @@ namespace Kingdee.BOS.ServiceInterface
         /// <summary>
         /// 上下文
         /// </summary>
-        protected Kingdee.BOS.Context.Context Context
+        protected Kingdee.BOS.Context Context
         {
             get
             {

@@ -1,7 +1,5 @@
 using Kingdee.BOS.Core.DynamicService;
-using Kingdee.BOS.ServiceInterface.Model;
 using ServiceStack.ServiceInterface;
-using ServiceStack.Service;
 using System;
 
 namespace Kingdee.BOS.ServiceInterface

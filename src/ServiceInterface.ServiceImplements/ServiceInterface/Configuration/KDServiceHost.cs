@@ -8,23 +8,18 @@ using Kingdee.BOS.Resource;
 using Funq;
 
 using ServiceStack;
-using ServiceStack.Common;
 using ServiceStack.Configuration;
 using ServiceStack.ServiceInterface;
-using ServiceStack.ServiceInterface.Admin;
 using ServiceStack.ServiceInterface.Auth;
-using ServiceStack.ServiceInterface.Cors;
 using ServiceStack.ServiceInterface.ServiceModel;
 
 using ServiceStack.WebHost;
 using ServiceStack.WebHost.Endpoints;
-using ServiceStack.Common.Web;
 
 using ServiceStack.CacheAccess;
 using ServiceStack.CacheAccess.Providers;
 using ServiceStack.Logging.Support.Logging;
 
-using Kingdee.BOS.ServiceHelper.WebServices;
 
 namespace Kingdee.BOS.ServiceInterface
 {

@@ -71,7 +71,7 @@ namespace Kingdee.BOS.ServiceInterface
             foreach (var entity in subEntries)
             {
                 EntryEntityInfo parentEntry = modelData.EntryEntities
-                    .Where(p => p.EntityKey.Equals(entity.Key, StringComparison.OrdinalIgnoreCase))
+                    .Where(p => p.EntityKey.Equals((entity as SubEntryEntity).ParentEntity.Key, StringComparison.OrdinalIgnoreCase))
                     .FirstOrDefault();
                 parentEntry.Children.Add(new EntryEntityInfo
                 {
