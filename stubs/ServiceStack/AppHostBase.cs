@@ -40,7 +40,7 @@ namespace ServiceStack.WebHost.Endpoints
 
         public HashSet<string> IgnoreFormatsInMetadata { get; private set; }
 
-        public Dictionary<string, string> GlobalResponseHeaders { get; set; }
+        public Dictionary<string, string> GlobalResponseHeaders { get; private set; }
     }
 
     public abstract class AppHostBase

@@ -9,7 +9,6 @@ namespace ServiceStack.ServiceHost
     [Flags]
     public enum ApplyTo
     {
-        None = 0,
         Get = 1,
         Post = 2,
         Put = 4,

@@ -105,7 +105,9 @@ namespace ServiceStack.WebHost.Endpoints
 
             var authenticate = (AuthenticateAttribute)Attribute.GetCustomAttribute(serviceType, typeof(AuthenticateAttribute));
             ApplyTo verb;
-            if (authenticate != null && Enum.TryParse(context.Request.HttpMethod, true, out verb) && (authenticate.ApplyTo & verb) != 0
+            if (!Enum.TryParse(context.Request.HttpMethod, true, out verb) || !Enum.IsDefined(typeof(ApplyTo), verb))
+                verb = ApplyTo.All;
+            if (authenticate != null && (authenticate.ApplyTo & verb) != 0
                 && !AuthFeature.IsAuthenticated(AppHostBase.Resolve<ISessionFactory>().GetOrCreateSession()))
             {
                 string accept = context.Request.Headers["Accept"] ?? "";

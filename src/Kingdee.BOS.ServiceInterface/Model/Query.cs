@@ -49,13 +49,7 @@ namespace Kingdee.BOS.ServiceInterface
 
     public class CreateQueryResponse
     {
-        private CreateQueryResult result = new CreateQueryResult();
-
-        public CreateQueryResult Result
-        {
-            get { return result; }
-            set { result = value; }
-        }
+        public CreateQueryResult Result { get; set; } = new CreateQueryResult();
     }
 
     public class CreateQueryResult

@@ -41,13 +41,7 @@ namespace Kingdee.BOS.ServiceInterface
 
     public class GetServiceModelsResponse
     {
-        private GetServiceModelsResult result = new GetServiceModelsResult();
-
-        public GetServiceModelsResult Result
-        {
-            get { return result; }
-            set { result = value; }
-        }
+        public GetServiceModelsResult Result { get; set; } = new GetServiceModelsResult();
     }
 
     public class GetServiceModelsResult
