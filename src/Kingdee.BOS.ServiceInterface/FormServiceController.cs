@@ -28,40 +28,43 @@ namespace Kingdee.BOS.ServiceInterface
             ISession sion = session as ISession;
             Context ctx = sion.GetAppContext();
             string fid = (this.ServiceModel as FormServiceModel).FormId;
-            var formController = Cache.Current.GetOrAdd(this.ServiceModel.ServiceId, () => {
+            var formController = Cache.Current.GetOrAdd($"{this.ServiceModel.ServiceId}|{ctx.DBId}|{ctx.UserName}", () => {
                 //在表单服务里面创建memory cache
                 return new FormControllerProxy(ctx, fid);
             });
             string bos_operation = (this.ServiceModel as FormServiceModel).OperationId;
-            dynamic res = formController.View.ExcuteOperation(this.ServiceModel, bos_operation, request);
-
-            if (formController.View.OperationResult != null)
+            lock (formController)
             {
-                var status = ResultConvertor.Convert(formController.View.OperationResult);
-                if (status != null)
-                {
-                    StringBuilder sb = new StringBuilder();
-                    int i = 0;
-                    foreach (var item in status.Errors)
-                    {
-                        sb.AppendLine($"[Error{++i}]{item.Message}");
-                    }
-                    Logger.Info("Web Service:", sb.ToString());
+                dynamic res = formController.View.ExcuteOperation(this.ServiceModel, bos_operation, request);
 
-                    if (res.GetType().GetProperty("Result") != null)
+                if (formController.View.OperationResult != null)
+                {
+                    var status = ResultConvertor.Convert(formController.View.OperationResult);
+                    if (status != null)
                     {
-                        var propType = ServiceModel.ResponseDTOType["Result"] as DTOComplexProperty;
-                        //自动设置除ResponseStatus之外的属性，改变两处的顺序，使设置ResponseStatus同数报错信息能保批，误删
-                        propType.SetValue(res, propType.Type.NewInstance());
-                        res.Result.ResponseStatus = status;
-                    }
-                    else
-                    {
-                        res.ResponseStatus = status;
+                        StringBuilder sb = new StringBuilder();
+                        int i = 0;
+                        foreach (var item in status.Errors)
+                        {
+                            sb.AppendLine($"[Error{++i}]{item.Message}");
+                        }
+                        Logger.Info("Web Service:", sb.ToString());
+
+                        if (res.GetType().GetProperty("Result") != null)
+                        {
+                            var propType = ServiceModel.ResponseDTOType["Result"] as DTOComplexProperty;
+                            //自动设置除ResponseStatus之外的属性，改变两处的顺序，使设置ResponseStatus同数报错信息能保批，误删
+                            propType.SetValue(res, propType.Type.NewInstance());
+                            res.Result.ResponseStatus = status;
+                        }
+                        else
+                        {
+                            res.ResponseStatus = status;
+                        }
                     }
                 }
+                return res;
             }
-            return res;
         }
         /// <summary>
         /// 服务模型

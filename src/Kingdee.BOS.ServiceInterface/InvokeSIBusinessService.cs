@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using ServiceStack;
 using System.Reflection;
 
@@ -40,6 +40,6 @@ namespace Kingdee.BOS.ServiceInterface
             };
         }
 
-        private static Dictionary<string, Type> TypeCache = new Dictionary<string, Type>();
+        private static ConcurrentDictionary<string, Type> TypeCache = new ConcurrentDictionary<string, Type>();
     }
 }

@@ -152,6 +152,11 @@ namespace Kingdee.BOS.ServiceInterface.Tests
             JObject refused = admin.Reply("BD_MaterialSave", new { FName = number });
             Assert.Equal("{\"ErrorCode\":\"500\",\"Errors\":[{\"Message\":\"字段“编码”是必录项\"}]}", Json(refused["Result"]["ResponseStatus"]));
             Assert.Empty(Query(model, "FName = '" + number + "'"));
+
+            // saves at the same time each get their own result
+            bool[] succeeded = Enumerable.Range(0, 200).AsParallel().AsOrdered().WithDegreeOfParallelism(8).Select(i => admin.Reply("BD_MaterialSave",
+                i % 2 == 0 ? (object)new { FNumber = number + i, FName = "x" } : new { FName = "x" }).SelectToken("Result.ResponseStatus") == null).ToArray();
+            Assert.Equal(Enumerable.Range(0, 200).Select(i => i % 2 == 0), succeeded);
         }
 
         [Fact]

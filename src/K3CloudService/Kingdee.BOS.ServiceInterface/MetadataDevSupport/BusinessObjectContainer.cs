@@ -14,6 +14,7 @@ namespace Kingdee.BOS.ServiceInterface
                 FormMetadata meta = null;
                 if(!metaObjects.TryGetValue(fid,out meta))
                 {
+                    meta = MetaDataServiceHelper.GetFormMetaData(DataCenterService.GetDataCenterContext(Context.DataBaseCategory.Central, SIConfiguration.AccountId), fid);
                     metaObjects.AddOrUpdate(fid, meta, (k, v) =>
                     {
                         return meta;
