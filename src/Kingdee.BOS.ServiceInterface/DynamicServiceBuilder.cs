@@ -58,9 +58,7 @@ namespace Kingdee.BOS.ServiceInterface
             AssemblyName assemblyName = new AssemblyName();
             assemblyName.Name = ns;
             this.asmBuilder = currentDomain.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.RunAndSave);
-            ModuleBuilder moduleBuilder;
-            moduleBuilder = this.asmBuilder.DefineDynamicModule(ns, ns + ".dll");
-            this.moduleBuilder = moduleBuilder;
+            this.moduleBuilder = this.asmBuilder.DefineDynamicModule(ns, ns + ".dll");
         }
 
         public Assembly CurrentAssembly
@@ -70,12 +68,7 @@ namespace Kingdee.BOS.ServiceInterface
 
         public Type BuildServiceType(DynamicServiceModel def)
         {
-            return SafeDo(() =>
-            {
-                Type result;
-                result = BuildServiceCLRType(def);
-                return result;
-            });
+            return SafeDo(() => BuildServiceCLRType(def));
         }
 
         private Type BuildServiceCLRType(DynamicServiceModel def)
@@ -185,11 +178,10 @@ namespace Kingdee.BOS.ServiceInterface
         }
         public ServiceModelAttrDef NewAuthAttrDef()
         {
-            var sad2 = new ServiceModelAttrDef()
+            return new ServiceModelAttrDef()
             {
                 AttributeType = typeof(AuthenticateAttribute)
             };
-            return sad2;
         }
         private T SafeDo<T>(Func<T> func)
         {

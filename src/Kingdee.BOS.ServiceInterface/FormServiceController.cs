@@ -25,17 +25,17 @@ namespace Kingdee.BOS.ServiceInterface
     {
         public object Invoke(object session, object request)
         {
-            ISession sion = session as ISession;
-            Context ctx = sion.GetAppContext();
+            ISession userSession = session as ISession;
+            Context ctx = userSession.GetAppContext();
             string fid = (this.ServiceModel as FormServiceModel).FormId;
             var formController = Cache.Current.GetOrAdd($"{this.ServiceModel.ServiceId}|{ctx.DBId}|{ctx.UserName}", () => {
                 //在表单服务里面创建memory cache
                 return new FormControllerProxy(ctx, fid);
             });
-            string bos_operation = (this.ServiceModel as FormServiceModel).OperationId;
+            string operationId = (this.ServiceModel as FormServiceModel).OperationId;
             lock (formController)
             {
-                dynamic res = formController.View.ExcuteOperation(this.ServiceModel, bos_operation, request);
+                dynamic res = formController.View.ExcuteOperation(this.ServiceModel, operationId, request);
 
                 if (formController.View.OperationResult != null)
                 {
@@ -132,8 +132,7 @@ namespace Kingdee.BOS.ServiceInterface
             private BillOpenParameter CreateOpenParameter(Context ctx, OperationStatus status)
             {
                 Form form = this.Metadata.BusinessInfo.GetForm();
-                var param = new BillOpenParameter(form.Id, this.Metadata.GetLayoutInfo().Id);
-                param = new BillOpenParameter(form.Id, string.Empty);
+                var param = new BillOpenParameter(form.Id, string.Empty);
                 param.Context = ctx;
                 param.ServiceName = form.FormServiceName;
                 param.PageId = Guid.NewGuid().ToString();

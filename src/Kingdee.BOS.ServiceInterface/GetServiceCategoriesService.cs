@@ -12,14 +12,14 @@ namespace Kingdee.BOS.ServiceInterface
     {
         protected override object RunInternal(GetServiceCategories request)
         {
-            var reponse = new GetServiceCategoriesResponse
+            var response = new GetServiceCategoriesResponse
             {
                 Result = new GetServiceCategoriesResult()
                 {
                     Categories = this.GetAllCategories()
                 }
             };
-            return reponse;
+            return response;
         }
 
         private ServiceCategoryCollection GetAllCategories()

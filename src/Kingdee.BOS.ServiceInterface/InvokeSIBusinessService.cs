@@ -16,8 +16,8 @@ namespace Kingdee.BOS.ServiceInterface
 
             if (!TypeCache.TryGetValue(typeName, out type) && type == null)
             {
-                Assembly ass = Assembly.Load(assemblyName);
-                type = ass.GetType(typeName);
+                Assembly assembly = Assembly.Load(assemblyName);
+                type = assembly.GetType(typeName);
                 //判断类有没有继承接口ICustomBusinessService，做个简单的安全校验
                 if (!typeof(ICustomBusinessService).IsAssignableFrom(type))
                 {

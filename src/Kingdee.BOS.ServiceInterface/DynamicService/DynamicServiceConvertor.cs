@@ -37,12 +37,12 @@ namespace Kingdee.BOS.ServiceInterface
                 {
                     continue;
                 }
-                OperationWebServiceDesigner ss = Activator.CreateInstance(designerClass) as OperationWebServiceDesigner;
-                if (ss == null)
+                OperationWebServiceDesigner designer = Activator.CreateInstance(designerClass) as OperationWebServiceDesigner;
+                if (designer == null)
                 {
                     continue;
                 }
-                yield return ss.CreateServiceModel(ctx, meta, para);
+                yield return designer.CreateServiceModel(ctx, meta, para);
             }
         }
     }

@@ -68,8 +68,7 @@ namespace Kingdee.BOS.ServiceInterface
             }
             else
             {
-                string r = KDObjectConverter.SerializeObject(result);
-                Logger.Info("TryAuthenticate_failed", r);
+                Logger.Info("TryAuthenticate_failed", KDObjectConverter.SerializeObject(result));
                 
                 Session.SetUserIdentity(null); //clear session info
                 Session.SetAppContext(null);

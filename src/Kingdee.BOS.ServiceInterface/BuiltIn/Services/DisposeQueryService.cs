@@ -8,7 +8,7 @@ namespace Kingdee.BOS.ServiceInterface
     {
         protected override object RunInternal(DisposeQuery request)
         {
-            QueryServiceController queryCompontent = GetControllerById(request.QueryId);
+            GetControllerById(request.QueryId);
             ControllerManager.Remove(request.QueryId);
             return new DisposeQueryResponse();
         }

@@ -8,8 +8,8 @@ namespace Kingdee.BOS.ServiceInterface
     {
         protected override object RunInternal(ExecuteQuery request)
         {
-            QueryServiceController queryCompontent = GetControllerById(request.QueryId);
-            List<List<object>> serviceResult = queryCompontent.ExecuteQuery(this.Context, request.FilterString, request.OrderString, request.Recorders);
+            QueryServiceController queryController = GetControllerById(request.QueryId);
+            List<List<object>> serviceResult = queryController.ExecuteQuery(this.Context, request.FilterString, request.OrderString, request.Recorders);
             return new ExecuteQueryResponse
             {
                 Result = new ExecuteQueryResult
